@@ -270,7 +270,15 @@ namespace welderix
 
       // This runs after the lock is released, so the strip is fully built and assigned before it
       // is shown. A refresh waiting on mainMenuLock sees notifyIconIsOpen already true.
-      showContextMenuMethodInfo.Invoke(notifyIcon, null);
+      if (showContextMenuMethodInfo != null)
+      {
+        showContextMenuMethodInfo.Invoke(notifyIcon, null);
+      }
+      else
+      {
+        // Mono's NotifyIcon has no ShowContextMenu; the strip is shown at the pointer instead.
+        notifyIcon.ContextMenuStrip.Show(Cursor.Position);
+      }
     }
 
     public  delegate  void  ContextMenuDidCloseDelegate();
@@ -2832,7 +2840,7 @@ namespace welderix
           }
           if (currentNotifyIconIconIdentifier == NOTIFY_ICON_IDENTIFIER_BACKING_UP)
           {
-            SetSyncingAnimationIcon();
+            SetBackingUpAnimationIcon();
           }
           else if (currentNotifyIconIconIdentifier == NOTIFY_ICON_IDENTIFIER_SYNCING)
           {
