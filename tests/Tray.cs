@@ -218,24 +218,33 @@ namespace welderix.Tests
     /// </summary>
     public ContextMenuStrip Open()
     {
-      return OnUI(() =>
-      {
-        typeof(NotifyIcon).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(NotifyIcon, new object[] { EventArgs.Empty });
-        return NotifyIcon.ContextMenuStrip;
-      });
+      return OnUI(OpenOnUI);
+    }
+
+    ContextMenuStrip OpenOnUI()
+    {
+      typeof(NotifyIcon).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(NotifyIcon, new object[] { EventArgs.Empty });
+      return NotifyIcon.ContextMenuStrip;
     }
 
     /// <summary>
-    /// The first item of the open menu with that name, at any depth. Call it on the UI thread.
+    /// The first item with that name at any depth of the menu, which is opened again when the last
+    /// click closed it. Call it on the UI thread.
     /// </summary>
     ToolStripItem Find(string name)
     {
-      return NotifyIcon.ContextMenuStrip.Items.Find(name, true).First();
+      return All((NotifyIcon.ContextMenuStrip ?? OpenOnUI()).Items).First(i => i.Name == name);
+    }
+
+    // Mono's ToolStripItemCollection.Find does not look into submenus.
+    static IEnumerable<ToolStripItem> All(ToolStripItemCollection items)
+    {
+      return items.Cast<ToolStripItem>().SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem ? All(((ToolStripDropDownItem) i).DropDownItems) : new ToolStripItem[0]));
     }
 
     public bool Has(string name)
     {
-      return OnUI(() => NotifyIcon.ContextMenuStrip.Items.Find(name, true).Length > 0);
+      return OnUI(() => All(NotifyIcon.ContextMenuStrip.Items).Any(i => i.Name == name));
     }
 
     public ToolStripItem Item(string name)
