@@ -25,13 +25,13 @@ namespace welderix.Tests
     }
 
     [Fact]
-    public void ExitSendsQuitEndsTheLoopAndRemovesTheIcon()
+    public async System.Threading.Tasks.Task ExitSendsQuitEndsTheLoopAndRemovesTheIcon()
     {
       using (var tray = new Tray())
       {
         tray.Open();
         tray.Click("CloseMenuItem", Commands.QUIT);
-        Assert.True(tray.Ended.Wait(5000));
+        Assert.Same(tray.Ended, await System.Threading.Tasks.Task.WhenAny(tray.Ended, System.Threading.Tasks.Task.Delay(5000)));
         Assert.False(tray.NotifyIcon.Visible);
         int polls = tray.Agent.Count(Commands.GET_SYSTEM_STATUS_ICON_IDENTIFIER);
         System.Threading.Thread.Sleep(2500);
@@ -51,11 +51,15 @@ namespace welderix.Tests
           var balloon = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "BalloonWindow");
           shown = balloon.GetType().GetProperty("Title").GetValue(balloon) + "/" + balloon.Text;
         };
-        using (var client = new TcpClient("127.0.0.1", tray.UIPort))
+        // A bad line is dropped and the listener goes on to the next connection.
+        foreach (var line in new[] { "not json", "{\"title\": \"Sync done\", \"message\": \"All up to date\"}" })
         {
-          var writer = new StreamWriter(client.GetStream());
-          writer.WriteLine("{\"title\": \"Sync done\", \"message\": \"All up to date\"}");
-          writer.Flush();
+          using (var client = new TcpClient("127.0.0.1", tray.UIPort))
+          {
+            var writer = new StreamWriter(client.GetStream());
+            writer.WriteLine(line);
+            writer.Flush();
+          }
         }
         Assert.True(Tray.Eventually(() => shown != null));
         Assert.Equal("Sync done/All up to date", shown);

@@ -8,9 +8,9 @@ namespace welderix.Tests
   public class AutoSizingLabelTests
   {
     [Fact]
-    public void HeightFollowsTheWrappedTextAtTheCurrentWidth()
+    public async System.Threading.Tasks.Task HeightFollowsTheWrappedTextAtTheCurrentWidth()
     {
-      Tray.OnUIThread(() =>
+      await Tray.OnUIThread(() =>
       {
         var label = new AutoSizingLabel { Width = 60, Padding = new Padding(0, 3, 0, 5) };
         label.Text = "one two three four five six seven eight nine ten";
@@ -22,7 +22,7 @@ namespace welderix.Tests
         int wide = label.Height;
         label.Font = new Font(label.Font.FontFamily, label.Font.Size * 3);
         Assert.True(label.Height > wide);
-      }).Wait();
+      });
     }
   }
 
