@@ -58,7 +58,7 @@ namespace welderix.Tests
     }
 
     [Fact]
-    public void TheSyncHeaderTellsIdleFromStopped()
+    public void AStoppedSyncSaysSoAndOffersToStart()
     {
       using (var tray = new Tray(s => s["syncEnabled"] = false))
       {
@@ -105,25 +105,13 @@ namespace welderix.Tests
     }
 
     [Fact]
-    public void AccountItemsFollowSessionActivationAndSubscription()
+    public void APremiumSubscriptionReplacesTheUpgradeItems()
     {
       using (var tray = new Tray(s => s["validPremiumSubscription"] = true))
       {
         tray.Open();
         Assert.False(tray.Item("PremiumAccount").Enabled);
-        Assert.False(tray.Has("UpgradeAccount") || tray.Has("SignIn") || tray.Has("SetupWelderix"));
-      }
-      using (var tray = new Tray(s => s["hasSession"] = false))
-      {
-        tray.Open();
-        Assert.True(tray.Has("SignIn") && tray.Has("AuthorizedUser"));
-        Assert.False(tray.Has("SetupWelderix") || tray.Has("OpenWelderixFolder") || tray.Has("ManageLinks") || tray.Has("UpgradeAccount"));
-      }
-      using (var tray = new Tray(s => { s["hasSession"] = false; s["isActivated"] = false; }))
-      {
-        tray.Open();
-        Assert.True(tray.Has("SetupWelderix"));
-        Assert.False(tray.Has("SignIn") || tray.Has("AuthorizedUser"));
+        Assert.False(tray.Has("UpgradeAccount") || tray.Has("RefreshSubscriptions"));
       }
     }
 

@@ -151,14 +151,18 @@ namespace welderix.Tests
         tray.Click("RefreshSubscriptions", Commands.REFRESH_POLICY);
         tray.Click("MajorUpdate", Commands.UPDATE_AND_RESTART);
       }
+      // Without a session an activated install offers sign in, any other set up, never both.
       using (var tray = new Tray(s => s["hasSession"] = false))
       {
         tray.Open();
+        Assert.False(tray.Has("SetupWelderix") || tray.Has("OpenWelderixFolder") || tray.Has("ManageLinks") || tray.Has("UpgradeAccount"));
+        Assert.True(tray.Has("AuthorizedUser"));
         tray.Click("SignIn", Commands.LOGIN);
       }
       using (var tray = new Tray(s => { s["hasSession"] = false; s["isActivated"] = false; }))
       {
         tray.Open();
+        Assert.False(tray.Has("SignIn") || tray.Has("AuthorizedUser"));
         tray.Click("SetupWelderix", Commands.RENDER_SETUP_WELDERIX_UI);
       }
     }

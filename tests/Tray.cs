@@ -105,7 +105,6 @@ namespace welderix.Tests
     public readonly Agent Agent = new Agent();
     public readonly int UIPort = FreePort();
     public readonly Task Ended;
-    public readonly welderixNotifyIcon Icon;
     public readonly NotifyIcon NotifyIcon;
     readonly TaskFactory uiTaskFactory;
 
@@ -117,9 +116,8 @@ namespace welderix.Tests
       var main = typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
       Ended = OnUIThread(() => main.Invoke(null, new object[] { new[] { Agent.Port.ToString(), UIPort.ToString() } }));
       Assert.True(Eventually(() => Program.notifyIcon != null));
-      Icon = Program.notifyIcon;
-      NotifyIcon = (NotifyIcon) Field(Icon, "notifyIcon");
-      uiTaskFactory = (TaskFactory) Field(Icon, "uiTaskFactory");
+      NotifyIcon = (NotifyIcon) Field(Program.notifyIcon, "notifyIcon");
+      uiTaskFactory = (TaskFactory) Field(Program.notifyIcon, "uiTaskFactory");
     }
 
     // Mono's WindowsFormsSynchronizationContext posts to the thread that first made a control,
@@ -203,7 +201,7 @@ namespace welderix.Tests
       return NotifyIcon.Icon.ToBitmap().GetPixel(8, 8) == expected.ToBitmap().GetPixel(8, 8);
     }
 
-    public static object Field(object owner, string name)
+    static object Field(object owner, string name)
     {
       return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
