@@ -2769,7 +2769,7 @@ namespace welderix
             {
               // This is the same choice of white or black as in RunAnimation, so both paths set
               // the same signed-in icon.
-              notifyIcon.Icon = isWindows10 ? Properties.Resources.odrivewhite : Properties.Resources.odriveblack;
+              uiTaskFactory.StartNew(() => notifyIcon.Icon = isWindows10 ? Properties.Resources.odrivewhite : Properties.Resources.odriveblack);
             }
           }
           else if (notifyIconIconIdentifier == NOTIFY_ICON_IDENTIFIER_SYNCING || notifyIconIconIdentifier == NOTIFY_ICON_IDENTIFIER_BACKING_UP)
@@ -2787,7 +2787,7 @@ namespace welderix
             currentNotifyIconIconIdentifier = notifyIconIconIdentifier;
             if (animationTimer == null) 
             {
-              notifyIcon.Icon = Properties.Resources.odrivegrey;
+              uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.odrivegrey);
             }
           }
         }
@@ -2820,14 +2820,14 @@ namespace welderix
           // directly.
           if (currentNotifyIconIconIdentifier == NOTIFY_ICON_IDENTIFIER_SIGNED_OUT)
           {
-            notifyIcon.Icon = Properties.Resources.odrivegrey;
+            uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.odrivegrey);
             animationTimer.Change(Timeout.Infinite, Timeout.Infinite);
             animationTimer = null;
             return;
           }
           if (currentNotifyIconIconIdentifier == NOTIFY_ICON_IDENTIFIER_SIGNED_IN)
           {
-            notifyIcon.Icon = isWindows10 ? Properties.Resources.odrivewhite : Properties.Resources.odriveblack;
+            uiTaskFactory.StartNew(() => notifyIcon.Icon = isWindows10 ? Properties.Resources.odrivewhite : Properties.Resources.odriveblack);
             animationTimer.Change(Timeout.Infinite, Timeout.Infinite);
             animationTimer = null;
             return;
@@ -2859,67 +2859,67 @@ namespace welderix
     {
       if (animationIconNum == 1)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner01;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner01);
       }
       if (animationIconNum == 2)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner02;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner02);
       }
       if (animationIconNum == 3)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner03;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner03);
       }
       if (animationIconNum == 4)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner04;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner04);
       }
       if (animationIconNum == 5)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner05;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner05);
       }
       if (animationIconNum == 6)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner06;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner06);
       }
       if (animationIconNum == 7)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner07;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner07);
       }
       if (animationIconNum == 8)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner08;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner08);
       }
       if (animationIconNum == 9)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner09;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner09);
       }
       if (animationIconNum == 10)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner10;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner10);
       }
       if (animationIconNum == 11)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner11;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner11);
       }
       if (animationIconNum == 12)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner12;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner12);
       }
       if (animationIconNum == 13)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner13;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner13);
       }
       if (animationIconNum == 14)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner14;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner14);
       }
       if (animationIconNum == 15)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner15;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner15);
       }
       if (animationIconNum == 16)
       {
-        notifyIcon.Icon = Properties.Resources.blackspinner16;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.blackspinner16);
       }
     }
 
@@ -2927,67 +2927,67 @@ namespace welderix
     {
       if (animationIconNum == 1)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner01;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner01);
       }
       if (animationIconNum == 2)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner02;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner02);
       }
       if (animationIconNum == 3)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner03;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner03);
       }
       if (animationIconNum == 4)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner04;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner04);
       }
       if (animationIconNum == 5)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner05;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner05);
       }
       if (animationIconNum == 6)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner06;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner06);
       }
       if (animationIconNum == 7)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner07;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner07);
       }
       if (animationIconNum == 8)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner08;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner08);
       }
       if (animationIconNum == 9)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner09;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner09);
       }
       if (animationIconNum == 10)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner10;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner10);
       }
       if (animationIconNum == 11)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner11;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner11);
       }
       if (animationIconNum == 12)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner12;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner12);
       }
       if (animationIconNum == 13)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner13;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner13);
       }
       if (animationIconNum == 14)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner14;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner14);
       }
       if (animationIconNum == 15)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner15;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner15);
       }
       if (animationIconNum == 16)
       {
-        notifyIcon.Icon = Properties.Resources.pinkspinner16;
+        uiTaskFactory.StartNew(() => notifyIcon.Icon = Properties.Resources.pinkspinner16);
       }
     }
 
