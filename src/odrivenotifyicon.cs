@@ -708,7 +708,7 @@ namespace welderix
             // At 0 % only the name is shown, with no percentage: "Report.pdf" rather than
             // "Report.pdf 0%".
             if (percentComplete == 0) {
-              requestText = name;
+              requestText = name.Replace("&", "&&");
             }
 
             var syncingMenuItem = new ToolStripMenuItem();
@@ -787,7 +787,7 @@ namespace welderix
           if (name != null && percentComplete != null && operationId != null) {
             var requestText = string.Format("{0} {1:0.##}%", name.Replace("&", "&&"), percentComplete);
             if (percentComplete == 0) {
-              requestText = name;
+              requestText = name.Replace("&", "&&");
             }
 
             var syncingMenuItem = new ToolStripMenuItem();
@@ -895,7 +895,7 @@ namespace welderix
             // size is in bytes and 1048576 bytes make one MB. "{1:0.#}" keeps at most one decimal:
             // 1572864 bytes shows "1.5MB", and 5242880 shows "5MB". A size of 0 shows only the
             // name.
-            var requestText = size != 0 ? string.Format("{0} {1:0.#}MB {2}%", name.Replace("&", "&&"), (double) size / 1048576d, percentComplete) : name;
+            var requestText = size != 0 ? string.Format("{0} {1:0.#}MB {2}%", name.Replace("&", "&&"), (double) size / 1048576d, percentComplete) : name.Replace("&", "&&");
 
             var backupMenuItem = new ToolStripMenuItem();
             backupMenuItem.Name = name;
@@ -1957,7 +1957,7 @@ namespace welderix
           var percentComplete = (string) GetObjectForKey(backupJobsReq, "percentComplete");
           var size = Convert.ToDouble(GetObjectForKey(backupJobsReq, "size"));
           if (name != null && jobId != null && percentComplete != null && size != null) {
-            var requestText = size != 0 ? string.Format("{0} {1:0.#}MB {2}%", name.Replace("&", "&&"), (double) size / 1048576d, percentComplete) : name;
+            var requestText = size != 0 ? string.Format("{0} {1:0.#}MB {2}%", name.Replace("&", "&&"), (double) size / 1048576d, percentComplete) : name.Replace("&", "&&");
 
             var backupMenuItem = new ToolStripMenuItem();
             backupMenuItem.Name = name;

@@ -43,17 +43,21 @@ namespace welderix.Tests
       using (var tray = new Tray(s =>
       {
         s["waitingItems"] = new[] { new { name = "Tom & Jerry", folderPath = "/w" } };
-        s["expandRequests"] = new[] { new { name = "Archive", percentComplete = 0, requestId = "e1" } };
+        s["expandRequests"] = new[] { new { name = "R&D plans", percentComplete = 0, requestId = "e1" } };
         s["syncRequests"] = new[]
         {
           new { firstItemName = "Q&A.pdf", hasMultipleItems = false, percentComplete = 40, requestId = "s1" },
           new { firstItemName = "a.txt", hasMultipleItems = true, percentComplete = 0, requestId = "s2" },
         };
+        s["refreshChildOperations"] = new[] { new { name = "Tom & Jerry", percentComplete = 0, operationId = "o1" } };
+        s["backupJobs"] = new[] { new { name = "B&W photos", jobId = "b1", percentComplete = "0", size = 0, processing = true } };
       }))
       {
         tray.Open();
         Assert.Equal(new[] { "Tom && Jerry" }, tray.Texts("Waiting"));
-        Assert.Equal(new[] { "Archive", "Q&&A.pdf 40%", "Multiple items" }, tray.Texts("SyncRequests").Skip(4));
+        Assert.Equal(new[] { "R&&D plans", "Q&&A.pdf 40%", "Multiple items", "Tom && Jerry" }, tray.Texts("SyncRequests").Skip(4));
+        Assert.Equal("B&&W photos", tray.Texts("BackupStatus")[0]);
+        Assert.Equal("B&&W photos", tray.Texts("Backup")[0]);
       }
     }
 
