@@ -1037,7 +1037,7 @@ namespace welderix
       waitingSubMenu.Visible = (numWaitingItems != 0);
       // From 199 entries up, the header adds "+": 250 waiting items show 199 rows, a "..." row and
       // "Waiting (250+)".
-      if (waitingItems.Count >= MAX_ITEMS_TO_DISPLAY)
+      if (waitingItems != null && waitingItems.Count >= MAX_ITEMS_TO_DISPLAY)
       {
         waitingSubMenu.Text = string.Format("Waiting ({0}+)", waitingItems.Count);
       }
@@ -1097,7 +1097,7 @@ namespace welderix
       }
       notAllowedSubMenu.Visible = (numNotAllowedItems != 0);
       // Same header rule as the waiting menu: "+" from 199 entries up, with the full count shown.
-      if (notAllowedItems.Count >= MAX_ITEMS_TO_DISPLAY)
+      if (notAllowedItems != null && notAllowedItems.Count >= MAX_ITEMS_TO_DISPLAY)
       {
         notAllowedSubMenu.Text = string.Format("Not Allowed ({0}+)", notAllowedItems.Count);
       }
@@ -1201,7 +1201,7 @@ namespace welderix
       trashSubMenu.Visible = (numTrashItems != 0);
       // The trash count includes every entry, even those skipped for missing fields. The "+"
       // appears from 199 entries up.
-      if (trashItems.Count >= MAX_ITEMS_TO_DISPLAY)
+      if (trashItems != null && trashItems.Count >= MAX_ITEMS_TO_DISPLAY)
       {
         trashSubMenu.Text = string.Format("Trash bin ({0}+)", trashItems.Count);
       }
@@ -1690,43 +1690,43 @@ namespace welderix
         }
         
         xlFileThresholdSubMenu.DropDownItems.Add(mediumXLFileThresholdMenuItem);
-      }
 
-      var largeXLFileThresholdMenuItem = new ToolStripMenuItem();
-      largeXLFileThresholdMenuItem.Name = "XLFileThresholdLarge";
-      largeXLFileThresholdMenuItem.Text = (xlFileThreshold == XL_FILE_THRESHOLD_LARGE) ? XL_FILE_THRESHOLD_STRING_LARGE_CURRENT : XL_FILE_THRESHOLD_STRING_LARGE;
-      largeXLFileThresholdMenuItem.Enabled = (xlFileThreshold != XL_FILE_THRESHOLD_LARGE);
-      if (xlFileThreshold != XL_FILE_THRESHOLD_LARGE)
-      {
-        largeXLFileThresholdMenuItem.Click += (sender, e) =>
+        var largeXLFileThresholdMenuItem = new ToolStripMenuItem();
+        largeXLFileThresholdMenuItem.Name = "XLFileThresholdLarge";
+        largeXLFileThresholdMenuItem.Text = (xlFileThreshold == XL_FILE_THRESHOLD_LARGE) ? XL_FILE_THRESHOLD_STRING_LARGE_CURRENT : XL_FILE_THRESHOLD_STRING_LARGE;
+        largeXLFileThresholdMenuItem.Enabled = (xlFileThreshold != XL_FILE_THRESHOLD_LARGE);
+        if (xlFileThreshold != XL_FILE_THRESHOLD_LARGE)
         {
-          ThreadPool.QueueUserWorkItem((state) =>
+          largeXLFileThresholdMenuItem.Click += (sender, e) =>
           {
-            var dict = new Dictionary<string, object>();
-            dict.Add("threshold", XL_FILE_THRESHOLD_LARGE);
-            odriveappService.SendCommandWithParameters(Commands.SET_XL_FILE_THRESHOLD, dict, true);
-          });
-        };
-      }
-      xlFileThresholdSubMenu.DropDownItems.Add(largeXLFileThresholdMenuItem);
+            ThreadPool.QueueUserWorkItem((state) =>
+            {
+              var dict = new Dictionary<string, object>();
+              dict.Add("threshold", XL_FILE_THRESHOLD_LARGE);
+              odriveappService.SendCommandWithParameters(Commands.SET_XL_FILE_THRESHOLD, dict, true);
+            });
+          };
+        }
+        xlFileThresholdSubMenu.DropDownItems.Add(largeXLFileThresholdMenuItem);
 
-      var extraLargeXLFileThresholdMenuItem = new ToolStripMenuItem();
-      extraLargeXLFileThresholdMenuItem.Name = "XLFileThresholdExtraLarge";
-      extraLargeXLFileThresholdMenuItem.Text = (xlFileThreshold == XL_FILE_THRESHOLD_EXTRA_LARGE) ? XL_FILE_THRESHOLD_STRING_EXTRA_LARGE_CURRENT : XL_FILE_THRESHOLD_STRING_EXTRA_LARGE;
-      extraLargeXLFileThresholdMenuItem.Enabled = (xlFileThreshold != XL_FILE_THRESHOLD_EXTRA_LARGE);
-      if (xlFileThreshold != XL_FILE_THRESHOLD_EXTRA_LARGE)
-      {
-        extraLargeXLFileThresholdMenuItem.Click += (sender, e) =>
+        var extraLargeXLFileThresholdMenuItem = new ToolStripMenuItem();
+        extraLargeXLFileThresholdMenuItem.Name = "XLFileThresholdExtraLarge";
+        extraLargeXLFileThresholdMenuItem.Text = (xlFileThreshold == XL_FILE_THRESHOLD_EXTRA_LARGE) ? XL_FILE_THRESHOLD_STRING_EXTRA_LARGE_CURRENT : XL_FILE_THRESHOLD_STRING_EXTRA_LARGE;
+        extraLargeXLFileThresholdMenuItem.Enabled = (xlFileThreshold != XL_FILE_THRESHOLD_EXTRA_LARGE);
+        if (xlFileThreshold != XL_FILE_THRESHOLD_EXTRA_LARGE)
         {
-          ThreadPool.QueueUserWorkItem((state) =>
+          extraLargeXLFileThresholdMenuItem.Click += (sender, e) =>
           {
-            var dict = new Dictionary<string, object>();
-            dict.Add("threshold", XL_FILE_THRESHOLD_EXTRA_LARGE);
-            odriveappService.SendCommandWithParameters(Commands.SET_XL_FILE_THRESHOLD, dict, true);
-          });
-        };
+            ThreadPool.QueueUserWorkItem((state) =>
+            {
+              var dict = new Dictionary<string, object>();
+              dict.Add("threshold", XL_FILE_THRESHOLD_EXTRA_LARGE);
+              odriveappService.SendCommandWithParameters(Commands.SET_XL_FILE_THRESHOLD, dict, true);
+            });
+          };
+        }
+        xlFileThresholdSubMenu.DropDownItems.Add(extraLargeXLFileThresholdMenuItem);
       }
-      xlFileThresholdSubMenu.DropDownItems.Add(extraLargeXLFileThresholdMenuItem);
       
       xlFileThresholdSubMenu.Visible = true;
       xlFileThresholdSubMenu.DropDown.ResumeLayout(true);
@@ -1887,7 +1887,7 @@ namespace welderix
           if (!string.IsNullOrEmpty(name) || !string.IsNullOrEmpty(path)) {
             var openProSyncFolderMenuItem = new ToolStripMenuItem();
             openProSyncFolderMenuItem.Name = "OpenProSyncFolder";
-            openProSyncFolderMenuItem.Text = string.Format("Open {0} folder", name.Replace("&", "&&"));
+            openProSyncFolderMenuItem.Text = string.Format("Open {0} folder", name?.Replace("&", "&&"));
             openProSyncFolderMenuItem.Click += (sender, e) =>
             {
               ThreadPool.QueueUserWorkItem((state) =>

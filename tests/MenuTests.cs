@@ -113,6 +113,13 @@ namespace welderix.Tests
         tray.Click("EmptyTrash", Commands.RENDER_EMPTY_TRASH_DIALOG);
         tray.Click("RestoreTrash", Commands.RENDER_RESTORE_TRASH_DIALOG);
       }
+      // A reply without the three lists hides their submenus and builds the rest of the menu.
+      using (var tray = new Tray(s => { s.Remove("waitingItems"); s.Remove("notAllowedItems"); s.Remove("trashItems"); }))
+      {
+        tray.Open();
+        Assert.All(new[] { "Waiting", "NotAllowed", "Trash" }, n => Assert.False(tray.Item(n).Available));
+        Assert.True(tray.Item("ProSync").Available);
+      }
     }
 
     [Fact]
@@ -136,10 +143,12 @@ namespace welderix.Tests
       using (var tray = new Tray(s =>
       {
         s["majorUpdateAvailable"] = true;
-        s["proSyncFolders"] = new[] { new { name = "Documents", path = "/home/Documents", status = "Active" } };
+        s["proSyncFolders"] = new object[] { new { name = "Documents", path = "/home/Documents", status = "Active" }, new { path = "/media/music", status = "Active" } };
       }))
       {
         tray.Open();
+        // A folder with a path and no name is still listed.
+        Assert.Equal(new[] { "Open Documents folder", "Open  folder" }, tray.Texts("ProSync"));
         Assert.Equal("/w", tray.Click("OpenWelderixFolder", Commands.OPEN_WELDERIX_FOLDER)["path"]);
         tray.Click("MoveWelderixFolder", Commands.MOVE_WELDERIX_FOLDER);
         Assert.Equal("Open Documents folder", tray.Item("OpenProSyncFolder").Text);
