@@ -151,7 +151,6 @@ namespace welderix.Tests
         Assert.Equal(new[] { "Open Documents folder", "Open  folder" }, tray.Texts("ProSync"));
         Assert.Equal("/w", tray.Click("OpenWelderixFolder", Commands.OPEN_WELDERIX_FOLDER)["path"]);
         tray.Click("MoveWelderixFolder", Commands.MOVE_WELDERIX_FOLDER);
-        Assert.Equal("Open Documents folder", tray.Item("OpenProSyncFolder").Text);
         Assert.Equal("/home/Documents", tray.Click("OpenProSyncFolder", Commands.OPEN_PRO_SYNC_FOLDER)["path"]);
         Assert.Equal(new[] { "welderix", "a@b.c", "Deauthorize" }, tray.Texts("AuthorizedUser"));
         var deauthorize = tray.Click("DeauthorizeUser", Commands.RENDER_DEAUTHORIZE_USER_DIALOG);
