@@ -691,16 +691,16 @@ namespace welderix
       // share one counter, so the 199-row cap covers all three lists together.
       if (expandRequests != null)
       {
-        foreach (Dictionary<string, object> expandRequests_Req in expandRequests)
+        foreach (Dictionary<string, object> expandRequest in expandRequests)
         {
           if (numSyncItems >= MAX_ITEMS_TO_DISPLAY)
           {
             overflow = true;
             break;
           }
-          var name = (string) GetObjectForKey(expandRequests_Req, "name");
-          var percentComplete = (int?) GetObjectForKey(expandRequests_Req, "percentComplete");
-          var requestId = (string) GetObjectForKey(expandRequests_Req, "requestId");
+          var name = (string) GetObjectForKey(expandRequest, "name");
+          var percentComplete = (int?) GetObjectForKey(expandRequest, "percentComplete");
+          var requestId = (string) GetObjectForKey(expandRequest, "requestId");
           if (name != null && percentComplete != null && requestId != null) {
             // ToolStrip treats a single & as a mnemonic marker. Doubling it shows the character
             // itself: "A&B" is set as "A&&B" and displays "A&B".
@@ -733,17 +733,17 @@ namespace welderix
 
       if (syncRequests != null)
       {
-        foreach (Dictionary<string, object> syncRequests_Req in syncRequests)
+        foreach (Dictionary<string, object> syncRequest in syncRequests)
         {
           if (numSyncItems >= MAX_ITEMS_TO_DISPLAY)
           {
             overflow = true;
             break;
           }
-          var firstItemName = (string) GetObjectForKey(syncRequests_Req, "firstItemName");
-          var requestHasMultipleItems = (bool?) GetObjectForKey(syncRequests_Req, "hasMultipleItems");
-          var percentComplete = (int?) GetObjectForKey(syncRequests_Req, "percentComplete");
-          var requestId = (string) GetObjectForKey(syncRequests_Req, "requestId");
+          var firstItemName = (string) GetObjectForKey(syncRequest, "firstItemName");
+          var requestHasMultipleItems = (bool?) GetObjectForKey(syncRequest, "hasMultipleItems");
+          var percentComplete = (int?) GetObjectForKey(syncRequest, "percentComplete");
+          var requestId = (string) GetObjectForKey(syncRequest, "requestId");
           if (firstItemName != null && requestHasMultipleItems != null && percentComplete != null && requestId != null) {
             var requestName = (bool) requestHasMultipleItems ? "Multiple items" : firstItemName.Replace("&", "&&");
             var requestText = string.Format("{0} {1:0.##}%", requestName, percentComplete);
@@ -774,16 +774,16 @@ namespace welderix
       
       if (refreshChildOperations != null)
       {
-        foreach (Dictionary<string, object> refreshChildOperations_Req in refreshChildOperations)
+        foreach (Dictionary<string, object> refreshChildOperation in refreshChildOperations)
         {
           if (numSyncItems >= MAX_ITEMS_TO_DISPLAY)
           {
             overflow = true;
             break;
           }
-          var name = (string) GetObjectForKey(refreshChildOperations_Req, "name");
-          var percentComplete = (int?) GetObjectForKey(refreshChildOperations_Req, "percentComplete");
-          var operationId = (string) GetObjectForKey(refreshChildOperations_Req, "operationId");
+          var name = (string) GetObjectForKey(refreshChildOperation, "name");
+          var percentComplete = (int?) GetObjectForKey(refreshChildOperation, "percentComplete");
+          var operationId = (string) GetObjectForKey(refreshChildOperation, "operationId");
           if (name != null && percentComplete != null && operationId != null) {
             var requestText = string.Format("{0} {1:0.##}%", name.Replace("&", "&&"), percentComplete);
             if (percentComplete == 0) {
@@ -815,11 +815,11 @@ namespace welderix
       // the header reads "Syncing changes (250)".
       if (overflow)
       {
-        var waitingMenuItem = new ToolStripMenuItem();
-        waitingMenuItem.Name = "overflow";
-        waitingMenuItem.Text = "...";
-        waitingMenuItem.Enabled = false;
-        syncingSubMenu.DropDownItems.Add(waitingMenuItem);
+        var overflowMenuItem = new ToolStripMenuItem();
+        overflowMenuItem.Name = "overflow";
+        overflowMenuItem.Text = "...";
+        overflowMenuItem.Enabled = false;
+        syncingSubMenu.DropDownItems.Add(overflowMenuItem);
         numSyncItems = 0;
         if (expandRequests != null) {
           numSyncItems = numSyncItems + expandRequests.Count;
@@ -874,7 +874,7 @@ namespace welderix
       backupStatusSubMenu.DropDownItems.Clear();
       if (backupJobs != null)
       {
-        foreach (Dictionary<string, object> backupJobsReq in backupJobs)
+        foreach (Dictionary<string, object> backupJob in backupJobs)
         {
           // Once 199 rows are collected, a disabled "..." row is appended and the loop stops.
           if (numBackupItems >= MAX_ITEMS_TO_DISPLAY)
@@ -886,11 +886,11 @@ namespace welderix
             jobMenuItems.Add(overflowMenuItem);
             break;
           }
-          var name = (string) GetObjectForKey(backupJobsReq, "name");
-          var jobId = (string) GetObjectForKey(backupJobsReq, "jobId");
-          var percentComplete = (string) GetObjectForKey(backupJobsReq, "percentComplete");
-          var size = Convert.ToDouble(GetObjectForKey(backupJobsReq, "size"));
-          var processing = (bool?) GetObjectForKey(backupJobsReq, "processing");
+          var name = (string) GetObjectForKey(backupJob, "name");
+          var jobId = (string) GetObjectForKey(backupJob, "jobId");
+          var percentComplete = (string) GetObjectForKey(backupJob, "percentComplete");
+          var size = Convert.ToDouble(GetObjectForKey(backupJob, "size"));
+          var processing = (bool?) GetObjectForKey(backupJob, "processing");
           if (name != null && jobId != null && size != null && processing != null && percentComplete != null && percentComplete != "") {
             // size is in bytes and 1048576 bytes make one MB. "{1:0.#}" keeps at most one decimal:
             // 1572864 bytes shows "1.5MB", and 5242880 shows "5MB". A size of 0 shows only the
@@ -1941,7 +1941,7 @@ namespace welderix
       backupJobsSubMenu.DropDownItems.Clear();
       if (backupJobs != null)
       {
-        foreach (Dictionary<string, object> backupJobsReq in backupJobs)
+        foreach (Dictionary<string, object> backupJob in backupJobs)
         {
           if (numBackupItems >= MAX_ITEMS_TO_DISPLAY)
           {
@@ -1952,10 +1952,10 @@ namespace welderix
             backupJobsSubMenu.DropDownItems.Add(overflowMenuItem);
             break;
           }
-          var name = (string) GetObjectForKey(backupJobsReq, "name");
-          var jobId = (string) GetObjectForKey(backupJobsReq, "jobId");
-          var percentComplete = (string) GetObjectForKey(backupJobsReq, "percentComplete");
-          var size = Convert.ToDouble(GetObjectForKey(backupJobsReq, "size"));
+          var name = (string) GetObjectForKey(backupJob, "name");
+          var jobId = (string) GetObjectForKey(backupJob, "jobId");
+          var percentComplete = (string) GetObjectForKey(backupJob, "percentComplete");
+          var size = Convert.ToDouble(GetObjectForKey(backupJob, "size"));
           if (name != null && jobId != null && percentComplete != null && size != null) {
             var requestText = size != 0 ? string.Format("{0} {1:0.#}MB {2}%", name.Replace("&", "&&"), (double) size / 1048576d, percentComplete) : name.Replace("&", "&&");
 
