@@ -343,8 +343,6 @@ namespace welderix
           var syncRequests = (ArrayList) GetObjectForKey(systemStatusResponseDict, "syncRequests");
           var expandRequests = (ArrayList) GetObjectForKey(systemStatusResponseDict, "expandRequests");
           var refreshChildOperations = (ArrayList) GetObjectForKey(systemStatusResponseDict, "refreshChildOperations");
-          var uploads = (ArrayList) GetObjectForKey(systemStatusResponseDict, "uploads");
-          var downloads = (ArrayList) GetObjectForKey(systemStatusResponseDict, "downloads");
           var trashItems = (ArrayList) GetObjectForKey(systemStatusResponseDict, "trashItems");
           var waitingItems = (ArrayList) GetObjectForKey(systemStatusResponseDict, "waitingItems");
           var notAllowedItems = (ArrayList) GetObjectForKey(systemStatusResponseDict, "notAllowedItems");
@@ -355,13 +353,6 @@ namespace welderix
           // whether their separator is shown.
           var numWaitingNotAllowedTrashItems = 0;
           
-          if (uploads != null) {
-            var numActiveItems = uploads.Count;
-          }
-          
-          if (downloads != null) {
-            var numActiveItems = downloads.Count;
-          }
           if (waitingItems != null) {
             numWaitingNotAllowedTrashItems = numWaitingNotAllowedTrashItems + waitingItems.Count;
           }
@@ -554,8 +545,6 @@ namespace welderix
           var syncRequests = (ArrayList) GetObjectForKey(systemStatusResponseDict, "syncRequests");
           var expandRequests = (ArrayList) GetObjectForKey(systemStatusResponseDict, "expandRequests");
           var refreshChildOperations = (ArrayList) GetObjectForKey(systemStatusResponseDict, "refreshChildOperations");
-          var uploads = (ArrayList) GetObjectForKey(systemStatusResponseDict, "uploads");
-          var downloads = (ArrayList) GetObjectForKey(systemStatusResponseDict, "downloads");
           var trashItems = (ArrayList) GetObjectForKey(systemStatusResponseDict, "trashItems");
           var waitingItems = (ArrayList) GetObjectForKey(systemStatusResponseDict, "waitingItems");
           var notAllowedItems = (ArrayList) GetObjectForKey(systemStatusResponseDict, "notAllowedItems");
@@ -563,13 +552,6 @@ namespace welderix
 
           var numWaitingNotAllowedTrashItems = 0;
           
-          if (uploads != null) {
-            var numActiveItems = uploads.Count;
-          }
-          
-          if (downloads != null) {
-            var numActiveItems = downloads.Count;
-          }
           if (waitingItems != null) {
             numWaitingNotAllowedTrashItems = numWaitingNotAllowedTrashItems + waitingItems.Count;
           }
