@@ -873,11 +873,11 @@ namespace welderix
           var percentComplete = (string) GetObjectForKey(backupJob, "percentComplete");
           var size = Convert.ToDouble(GetObjectForKey(backupJob, "size"));
           var processing = (bool?) GetObjectForKey(backupJob, "processing");
-          if (name != null && jobId != null && size != null && processing != null && percentComplete != null && percentComplete != "") {
+          if (name != null && jobId != null && processing != null && percentComplete != null && percentComplete != "") {
             // size is in bytes and 1048576 bytes make one MB. "{1:0.#}" keeps at most one decimal:
             // 1572864 bytes shows "1.5MB", and 5242880 shows "5MB". A size of 0 shows only the
             // name.
-            var requestText = size != 0 ? string.Format("{0} {1:0.#}MB {2}%", name.Replace("&", "&&"), (double) size / 1048576d, percentComplete) : name.Replace("&", "&&");
+            var requestText = size != 0 ? string.Format("{0} {1:0.#}MB {2}%", name.Replace("&", "&&"), size / 1048576d, percentComplete) : name.Replace("&", "&&");
 
             var backupMenuItem = new ToolStripMenuItem();
             backupMenuItem.Name = name;
@@ -1938,8 +1938,8 @@ namespace welderix
           var jobId = (string) GetObjectForKey(backupJob, "jobId");
           var percentComplete = (string) GetObjectForKey(backupJob, "percentComplete");
           var size = Convert.ToDouble(GetObjectForKey(backupJob, "size"));
-          if (name != null && jobId != null && percentComplete != null && size != null) {
-            var requestText = size != 0 ? string.Format("{0} {1:0.#}MB {2}%", name.Replace("&", "&&"), (double) size / 1048576d, percentComplete) : name.Replace("&", "&&");
+          if (name != null && jobId != null && percentComplete != null) {
+            var requestText = size != 0 ? string.Format("{0} {1:0.#}MB {2}%", name.Replace("&", "&&"), size / 1048576d, percentComplete) : name.Replace("&", "&&");
 
             var backupMenuItem = new ToolStripMenuItem();
             backupMenuItem.Name = name;
